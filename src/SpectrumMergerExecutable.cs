@@ -147,28 +147,27 @@ namespace SpectrumMerger
         }
 
         /// <summary>
-        /// Holds the value set through setSearchTolerance; merge passes the field tolerance to
-        /// SpectrumMerger.initialize instead, so this value does not reach the merger from this
-        /// class.
+        /// Unused: the search tolerance is held in <see cref="tolerance"/>, which merge passes to
+        /// SpectrumMerger.initialize.
         /// </summary>
         static double searchTolerance = -1;
 
         /// <summary>
-        /// A setter for the field <see cref="searchTolerance"/>.
+        /// A setter for the field <see cref="tolerance"/>.
         /// </summary>
-        /// <param name="_searchTolerance">The value to set <see cref="searchTolerance"/> to.</param>
+        /// <param name="_searchTolerance">The value to set <see cref="tolerance"/> to.</param>
         public static void setSearchTolerance(double _searchTolerance)
         {
-            searchTolerance = _searchTolerance;
+            tolerance = _searchTolerance;
         }
 
         /// <summary>
-        /// A getter for the field <see cref="searchTolerance"/>.
+        /// A getter for the field <see cref="tolerance"/>.
         /// </summary>
-        /// <returns><see cref="searchTolerance"/></returns>
+        /// <returns><see cref="tolerance"/></returns>
         public static double getSearchTolerance()
         {
-            return searchTolerance;
+            return tolerance;
         }
         
         /// <summary>

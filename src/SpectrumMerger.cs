@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace SpectrumMerger
+{
+    /// <summary>
+    /// Reports the task being performed and its percentage completion.
+    /// </summary>
+    public delegate void ProgressCallback(CurrentTask task, int percentage);
+
+    public enum CurrentTask { NONE, MERGING, OUTPUTQUANFILES, OUTPUTFILES, FINISHED }
+
+    public enum QuantitationMethod { NONE, ITRAQ4PLEX, ITRAQ8PLEX, TMT6PLEX }
+
+    public enum InputFormat { RAW }
+
+    public enum OutputFormat { MGF }
+
+    /// <summary>
+    /// Thrown when an input file cannot be merged.
+    /// </summary>
+    public class MergerException : Exception
+    {
+        public MergerException(string message) : base(message)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Which scans are id or quan scans: the activation that the scan filter writes after '@'.
+    /// </summary>
+    public class SpectrumSettings
+    {
+        private string activation;
+
+        public SpectrumSettings(string _activation)
+        {
+            activation = _activation;
+        }
+
+        /// <summary>
+        /// Whether a scan with this filter is one of these spectra.
+        /// </summary>
+        public bool matches(string filter)
+        {
+            return filter.Contains("@" + activation);
+        }
+    }
+
+    /// <summary>
+    /// Merges the quantitation peaks of quan spectra into the id spectra of the same precursors.
+    /// </summary>
+    public static class SpectrumMerger
+    {
+        static QuantitationMethod quanMethod = QuantitationMethod.NONE;
+        static double fromRangeLowerBound, fromRangeUpperBound, toRangeLowerBound, toRangeUpperBound;
+        static double tolerance;
+        static bool outputQuanFiles;
+        static SpectrumSettings idSpectrumSettings, quanSpectrumSettings;
+        static ProgressCallback progressCallback;
+
+        /// <summary>
+        /// Sets the settings for the following merges.
+        /// </summary>
+        public static void initialize(QuantitationMethod method, double fromLowerBound,
+            double fromUpperBound, double toLowerBound, double toUpperBound, double searchTolerance,
+            bool _outputQuanFiles, SpectrumSettings idSettings, SpectrumSettings quanSettings)
+        {
+            quanMethod = method;
+            fromRangeLowerBound = fromLowerBound;
+            fromRangeUpperBound = fromUpperBound;
+            toRangeLowerBound = toLowerBound;
+            toRangeUpperBound = toUpperBound;
+            tolerance = searchTolerance;
+            outputQuanFiles = _outputQuanFiles;
+            idSpectrumSettings = idSettings;
+            quanSpectrumSettings = quanSettings;
+        }
+
+        /// <summary>
+        /// A setter for the field <see cref="progressCallback"/>.
+        /// </summary>
+        public static void setProgressCallback(ProgressCallback callback)
+        {
+            progressCallback = callback;
+        }
+
+        static void report(CurrentTask task, int percentage)
+        {
+            if (progressCallback != null)
+                progressCallback(task, percentage);
+        }
+
+        /// <summary>
+        /// Merges the spectra of one input file and writes them beside it.
+        /// </summary>
+        public static void merge(string fileName, InputFormat inputFormat, OutputFormat outputFormat)
+        {
+            // RAW is the only input format.
+            FileInputInterface input = new RAWFileInput();
+            List<Spectrum> spectra = input.readSpectra(fileName);
+            List<Spectrum> idSpectra = spectra.FindAll(s => idSpectrumSettings.matches(s.filter));
+            List<Spectrum> quanSpectra = spectra.FindAll(s => quanSpectrumSettings.matches(s.filter));
+            List<Spectrum> merged = new List<Spectrum>();
+            for (int i = 0; i < idSpectra.Count; i++)
+            {
+                report(CurrentTask.MERGING, 100 * i / idSpectra.Count);
+                Spectrum id = idSpectra[i];
+                Spectrum partner = quanSpectra
+                    .Where(q => Math.Abs(q.precursorMz - id.precursorMz) <= tolerance)
+                    .OrderBy(q => Math.Abs(q.scanNumber - id.scanNumber)).FirstOrDefault();
+                if (partner == null)
+                    continue;
+                id.peaks = id.peaks.Where(p => p[0] < toRangeLowerBound || p[0] > toRangeUpperBound)
+                    .Concat(partner.peaks.Where(p => p[0] >= fromRangeLowerBound && p[0] <= fromRangeUpperBound))
+                    .OrderBy(p => p[0]).ToList();
+                merged.Add(id);
+            }
+
+            // MGF is the only output format.
+            using (StreamWriter writer = new StreamWriter(Path.ChangeExtension(fileName, ".mgf")))
+            {
+                for (int i = 0; i < idSpectra.Count; i++)
+                {
+                    report(CurrentTask.OUTPUTFILES, 100 * i / idSpectra.Count);
+                    Spectrum id = idSpectra[i];
+                    writer.WriteLine("BEGIN IONS");
+                    writer.WriteLine("TITLE=" + Path.GetFileName(fileName) + " scan " + id.scanNumber);
+                    writer.WriteLine(FormattableString.Invariant($"PEPMASS={id.precursorMz}"));
+                    if (id.charge > 0)
+                        writer.WriteLine("CHARGE=" + id.charge + "+");
+                    foreach (double[] peak in id.peaks)
+                        writer.WriteLine(FormattableString.Invariant($"{peak[0]} {peak[1]}"));
+                    writer.WriteLine("END IONS");
+                }
+            }
+            report(CurrentTask.FINISHED, 100);
+        }
+    }
+}

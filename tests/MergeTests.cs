@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace SpectrumMerger
+{
+    public class MergeTests
+    {
+        static string tempFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>
+        /// Copies stubs/example.raw to a new folder and sets the executable to merge it.
+        /// </summary>
+        static string setUpExample(Form1 form)
+        {
+            string raw = Path.Combine(tempFolder(), "example.raw");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example.raw"), raw);
+            SpectrumMergerExecutable.setForm(form);
+            SpectrumMergerExecutable.setRAWFiles(new[] { raw });
+            SpectrumMergerExecutable.setQuanSettings(112, 132, 112, 132, QuantitationMethod.ITRAQ4PLEX);
+            SpectrumMergerExecutable.setSpectrumSettings(new SpectrumSettings("cid"), new SpectrumSettings("hcd"));
+            SpectrumMergerExecutable.setSearchTolerance(0.20);
+            SpectrumMergerExecutable.setOuputQuanFiles(false);
+            return raw;
+        }
+
+        /// <summary>
+        /// The MGF block of one scan.
+        /// </summary>
+        static string block(string raw, int scan)
+        {
+            return File.ReadAllText(Path.ChangeExtension(raw, ".mgf")).Split(new[] { "END IONS" }, 0)
+                .Single(b => b.Contains("TITLE=example.raw scan " + scan + "\n"));
+        }
+
+        [Fact]
+        public void mergeWritesMergedSpectraAndResetsTheWindow()
+        {
+            Form1 form = new Form1();
+            string raw = setUpExample(form);
+            SpectrumMergerExecutable.merge();
+            string scan2 = block(raw, 2);
+            Assert.Contains("PEPMASS=445.12\nCHARGE=2+\n114.1112 2100\n115.1083 1800\n116.1116 1500\n117.115 1200\n245.13 870\n402.21 1200\n", scan2.Replace("\r", ""));
+            Assert.Contains("114.1112 900", block(raw, 4));
+            Assert.Equal(0, form.getProgressBar().Value);
+            Assert.Equal("Finished!", form.getCurrentStepLabel().Text);
+            Assert.True(form.getMergeButton().Enabled);
+
+            SpectrumMergerExecutable.setSearchTolerance(0.05);
+            SpectrumMergerExecutable.merge();
+            Assert.Contains("126.55 220", block(raw, 4));
+            Assert.DoesNotContain("114.1112", block(raw, 4));
+        }
+
+        [Fact]
+        public void mergeThrowsMergerExceptionForUnreadableFiles()
+        {
+            string folder = tempFolder(), text = Path.Combine(folder, "notes.raw");
+            File.WriteAllText(text, "not a RAW file\n");
+            foreach (string file in new[] { Path.Combine(folder, "missing.raw"), text })
+                Assert.Contains(file, Assert.Throws<MergerException>(
+                    () => SpectrumMerger.merge(file, InputFormat.RAW, OutputFormat.MGF)).Message);
+        }
+    }
+}
