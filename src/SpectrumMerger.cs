@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -87,6 +88,24 @@ namespace SpectrumMerger
             progressCallback = callback;
         }
 
+        /// <summary>
+        /// The reporter-ion masses of a quantitation method.
+        /// </summary>
+        static double[] getReporterIonMasses(QuantitationMethod method)
+        {
+            switch (method)
+            {
+                case QuantitationMethod.ITRAQ4PLEX:
+                    return new[] { 114.1112, 115.1083, 116.1116, 117.1150 };
+                case QuantitationMethod.ITRAQ8PLEX:
+                    return new[] { 113.1078, 114.1112, 115.1083, 116.1116, 117.1150, 118.1120, 119.1153, 121.1220 };
+                case QuantitationMethod.TMT6PLEX:
+                    return new[] { 126.1277, 127.1248, 128.1344, 129.1315, 130.1411, 131.1382 };
+                default:
+                    return new double[0];
+            }
+        }
+
         static void report(CurrentTask task, int percentage)
         {
             if (progressCallback != null)
@@ -117,6 +136,22 @@ namespace SpectrumMerger
                     .Concat(partner.peaks.Where(p => p[0] >= fromRangeLowerBound && p[0] <= fromRangeUpperBound))
                     .OrderBy(p => p[0]).ToList();
                 merged.Add(id);
+            }
+
+            if (outputQuanFiles)
+            {
+                double[] masses = getReporterIonMasses(quanMethod);
+                using (StreamWriter writer = new StreamWriter(Path.ChangeExtension(fileName, null) + "_quan.txt"))
+                {
+                    writer.WriteLine("Scan" + string.Concat(masses.Select(m => "\t" + m.ToString("F4", CultureInfo.InvariantCulture))));
+                    for (int i = 0; i < merged.Count; i++)
+                    {
+                        report(CurrentTask.OUTPUTQUANFILES, 100 * i / merged.Count);
+                        writer.WriteLine(merged[i].scanNumber + string.Concat(masses.Select(m => "\t" + merged[i].peaks
+                            .Where(p => Math.Abs(p[0] - m) <= tolerance).Select(p => p[1]).DefaultIfEmpty(0).Max()
+                            .ToString(CultureInfo.InvariantCulture))));
+                    }
+                }
             }
 
             // MGF is the only output format.

@@ -198,7 +198,6 @@ namespace SpectrumMerger
         /// <param name="_outputQuanFiles">The value to set <see cref="outputQuanFiles"/> to.</param>
         public static void setOuputQuanFiles(bool _outputQuanFiles)
         {
-            // This class only stores and returns the flag; merge does not pass it to the merger.
             outputQuanFiles = _outputQuanFiles;
         }
 
@@ -231,7 +230,7 @@ namespace SpectrumMerger
         {
             // Initialise the SpectrumMerger.
             SpectrumMerger.initialize(quanMethod, fromRangeLowerBound, fromRangeUpperBound,
-                toRangeLowerBound, toRangeUpperBound, tolerance, false, idSpectrumSettings, quanSpectrumSettings);
+                toRangeLowerBound, toRangeUpperBound, tolerance, outputQuanFiles, idSpectrumSettings, quanSpectrumSettings);
 
             // Set the callback function for updating the various GUI controls.
             SpectrumMerger.setProgressCallback(new ProgressCallback(UpdateControls));

@@ -59,6 +59,19 @@ namespace SpectrumMerger
         }
 
         [Fact]
+        public void mergeWritesQuanFileOnlyWhenAsked()
+        {
+            string raw = setUpExample(new Form1()), quanFile = Path.ChangeExtension(raw, null) + "_quan.txt";
+            SpectrumMergerExecutable.merge();
+            Assert.False(File.Exists(quanFile));
+
+            SpectrumMergerExecutable.setOuputQuanFiles(true);
+            SpectrumMergerExecutable.merge();
+            Assert.Equal(new[] { "Scan\t114.1112\t115.1083\t116.1116\t117.1150", "2\t2100\t1800\t1500\t1200",
+                "4\t900\t1100\t700\t600" }, File.ReadAllLines(quanFile));
+        }
+
+        [Fact]
         public void mergeThrowsMergerExceptionForUnreadableFiles()
         {
             string folder = tempFolder(), text = Path.Combine(folder, "notes.raw");
