@@ -72,6 +72,20 @@ namespace SpectrumMerger
         }
 
         [Fact]
+        public void mergePairsTheQuanSpectrumNearestInScanNumberWithinTolerance()
+        {
+            string raw = Path.Combine(tempFolder(), "example.raw");
+            File.WriteAllText(raw, "SCAN 1\nFILTER 500.00@hcd\nPRECURSOR 500.00\n114.1 1\nSCAN 2\nFILTER 600.00@hcd\n"
+                + "PRECURSOR 600.00\n114.1 2\nSCAN 3\nFILTER 500.00@cid\nPRECURSOR 500.00\nSCAN 4\nFILTER 500.15@hcd\n"
+                + "PRECURSOR 500.15\n114.1 4\n");
+            SpectrumMerger.setProgressCallback(null);
+            SpectrumMerger.initialize(QuantitationMethod.NONE, 112, 132, 112, 132, 0.20, false,
+                new SpectrumSettings("cid"), new SpectrumSettings("hcd"));
+            SpectrumMerger.merge(raw, InputFormat.RAW, OutputFormat.MGF);
+            Assert.Contains("\n114.1 4\n", block(raw, 3).Replace("\r", ""));
+        }
+
+        [Fact]
         public void mergeThrowsMergerExceptionForUnreadableFiles()
         {
             string folder = tempFolder(), text = Path.Combine(folder, "notes.raw");
