@@ -14,7 +14,11 @@ namespace SpectrumMerger
         private NumericUpDown fromLowerBox = numericBox(112, 0), fromUpperBox = numericBox(132, 0),
             toLowerBox = numericBox(112, 0), toUpperBox = numericBox(132, 0),
             toleranceBox = numericBox(0.20M, 2);
-        private ComboBox idBox = comboBox("cid", "hcd", "etd", "pqd"), quanBox = comboBox("cid", "hcd", "etd", "pqd");
+        /// <summary>
+        /// The activations that the scan filter writes after '@'.
+        /// </summary>
+        private static readonly string[] activations = { "cid", "hcd", "etd", "pqd" };
+        private ComboBox idBox = comboBox(activations), quanBox = comboBox(activations);
         private CheckBox quanFilesBox = new CheckBox { Text = "Output quan files", AutoSize = true };
         private Button mergeButton = new Button { Text = "Merge", Enabled = false };
         private ProgressBar progressBar = new ProgressBar();
