@@ -32,6 +32,8 @@ namespace SpectrumMerger
             Button filesButton = new Button { Text = "RAW files...", AutoSize = true };
             filesButton.Click += chooseFiles;
             mergeButton.Click += startMerge;
+            // No other files are chosen while a merge runs: the files button follows the merge button.
+            mergeButton.EnabledChanged += (s, e) => filesButton.Enabled = mergeButton.Enabled;
             TableLayoutPanel panel = new TableLayoutPanel { ColumnCount = 2, AutoSize = true };
             panel.Controls.AddRange(new Control[] { filesButton, filesLabel,
                 new Label { Text = "Quan method" }, methodBox,

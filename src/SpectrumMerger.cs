@@ -113,6 +113,21 @@ namespace SpectrumMerger
         }
 
         /// <summary>
+        /// Opens an output file; a file that cannot be written throws a MergerException.
+        /// </summary>
+        static StreamWriter createWriter(string path)
+        {
+            try
+            {
+                return new StreamWriter(path);
+            }
+            catch (Exception e)
+            {
+                throw new MergerException("Cannot write " + path + ": " + e.Message);
+            }
+        }
+
+        /// <summary>
         /// Merges the spectra of one input file and writes them beside it.
         /// </summary>
         public static void merge(string fileName, InputFormat inputFormat, OutputFormat outputFormat)
@@ -141,7 +156,7 @@ namespace SpectrumMerger
             if (outputQuanFiles)
             {
                 double[] masses = getReporterIonMasses(quanMethod);
-                using (StreamWriter writer = new StreamWriter(Path.ChangeExtension(fileName, null) + "_quan.txt"))
+                using (StreamWriter writer = createWriter(Path.ChangeExtension(fileName, null) + "_quan.txt"))
                 {
                     writer.WriteLine("Scan" + string.Concat(masses.Select(m => "\t" + m.ToString("F4", CultureInfo.InvariantCulture))));
                     for (int i = 0; i < merged.Count; i++)
@@ -155,7 +170,7 @@ namespace SpectrumMerger
             }
 
             // MGF is the only output format.
-            using (StreamWriter writer = new StreamWriter(Path.ChangeExtension(fileName, ".mgf")))
+            using (StreamWriter writer = createWriter(Path.ChangeExtension(fileName, ".mgf")))
             {
                 for (int i = 0; i < idSpectra.Count; i++)
                 {

@@ -252,16 +252,14 @@ namespace SpectrumMerger
                 catch (MergerException e)
                 {
                     // After a MergerException this call shows the message and clears the step
-                    // label, and the call below then runs as well, so the button is re-enabled and
-                    // the bar reset twice for a failed file. Exceptions of any other type are not
-                    // caught here and end the whole loop.
+                    // label. Exceptions of any other type are not caught here and end the whole loop.
                     finishCurrentMergingJob(e.Message);
                 }
-
-                // This runs after every file, whether it failed or not, so the merge button is
-                // re-enabled and the progress bar reset to zero between files.
-                finishCurrentMergingJob(null);
             }
+
+            // This runs once all files are merged, so the merge button is re-enabled and the
+            // progress bar reset to zero only then.
+            finishCurrentMergingJob(null);
 
             // Finished merging, so clear the file counter label.
             updateFileCounterLabel(null);
@@ -430,13 +428,18 @@ namespace SpectrumMerger
                 MessageBox.Show(errorMessage, "Error", MessageBoxButtons.OK);
 
             }
-            reEnableMergeButton();
+            // The button is re-enabled only when the whole merge is finished.
+            if (errorMessage == null)
+            {
+                reEnableMergeButton();
+            }
             updateProgressBar(0);
-            // The step label is hidden only on error; on success it keeps the last task text, such
-            // as "Finished!".
+            // The step label is hidden only on error, and the task cleared so that the next task
+            // shows it again; on success it keeps the last task text, such as "Finished!".
             if (errorMessage != null)
             {
                 updateCurrentStepLabel(null);
+                currentTask = CurrentTask.NONE;
             }
         }
 

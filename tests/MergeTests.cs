@@ -86,12 +86,16 @@ namespace SpectrumMerger
         }
 
         [Fact]
-        public void mergeThrowsMergerExceptionForUnreadableFiles()
+        public void mergeThrowsMergerExceptionForFilesItCannotReadOrWrite()
         {
-            string folder = tempFolder(), text = Path.Combine(folder, "notes.raw");
+            string folder = tempFolder(), text = Path.Combine(folder, "notes.raw"), raw = Path.Combine(folder, "example.raw");
             File.WriteAllText(text, "not a RAW file\n");
-            foreach (string file in new[] { Path.Combine(folder, "missing.raw"), text })
-                Assert.Contains(file, Assert.Throws<MergerException>(
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example.raw"), raw);
+            Directory.CreateDirectory(Path.ChangeExtension(raw, ".mgf"));
+            SpectrumMerger.initialize(QuantitationMethod.NONE, 112, 132, 112, 132, 0.20, false,
+                new SpectrumSettings("cid"), new SpectrumSettings("hcd"));
+            foreach (string file in new[] { Path.Combine(folder, "missing.raw"), text, raw })
+                Assert.Contains(Path.ChangeExtension(file, null), Assert.Throws<MergerException>(
                     () => SpectrumMerger.merge(file, InputFormat.RAW, OutputFormat.MGF)).Message);
         }
     }
