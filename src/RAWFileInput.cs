@@ -33,7 +33,7 @@ namespace SpectrumMerger
     /// </summary>
     public class RAWFileInput : FileInputInterface
     {
-        private IXRawfile5 msFileReader = (IXRawfile5)new MSFileReader_XRawfile();
+        private IXRawfile5 msFileReader = new MSFileReader_XRawfile();
 
         /// <summary>
         /// Reads every scan of a RAW file; a file that cannot be read throws a MergerException.

@@ -24,7 +24,7 @@ namespace SpectrumMerger
 
         // A pointer to the Thermo FileReader.
         private static IXRawfile5 msFileReader =
-          (IXRawfile5)new MSFileReaderLib.MSFileReader_XRawfile();
+          new MSFileReader_XRawfile();
 
         // A pointer to the list of reporter ion masses.
         private static List<double> reporterIonMasses = null;
