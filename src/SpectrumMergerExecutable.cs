@@ -235,15 +235,12 @@ namespace SpectrumMerger
             // Set the callback function for updating the various GUI controls.
             SpectrumMerger.setProgressCallback(new ProgressCallback(UpdateControls));
 
-            // The file count is read once for the label text; RAWFiles must be set through
-            // setRAWFiles before merge is called, or this throws on null.
-            int tempNumberOfFiles = RAWFiles.Length;
-
+            // RAWFiles must be set through setRAWFiles before merge is called, or this throws on null.
             // Iterate through the list of input files.
             for (int i = 0; i < RAWFiles.Length; i++)
             {
                 // Update the label in the GUI for which file we are currently on.
-                updateFileCounterLabel("File: " + (i + 1) + "/" + tempNumberOfFiles);
+                updateFileCounterLabel("File: " + (i + 1) + "/" + RAWFiles.Length);
 
                 try
                 {                    
